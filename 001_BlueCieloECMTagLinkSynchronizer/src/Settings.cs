@@ -6,6 +6,7 @@ using System.Drawing.Design;
 using System.Linq;
 using System.Windows.Forms.Design;
 using BlueCieloECM.TagLinkSynchronizer.Editors;
+using BlueCieloECM.TagSynchronizer;
 
 namespace BlueCieloECM.TagLinkSynchronizer
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
+using Editors = BlueCieloECM.TagLinkSynchronizer.Editors;
 
 namespace BlueCieloECM.TagSynchronizer
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms.Design;
+using Editors = BlueCieloECM.TagLinkSynchronizer.Editors;
 
 
 namespace BlueCieloECM.TagSynchronizer

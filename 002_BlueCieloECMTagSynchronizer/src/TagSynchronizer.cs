@@ -14,7 +14,8 @@ using BlueCieloECM.InnoCielo.Meridian.Client;
 using System.Data.SqlTypes;
 using System.Security.Cryptography.X509Certificates;
 using System.Runtime.InteropServices;
-using BlueCieloECM.TagSynchronizer.Logging;
+using BlueCieloECM.TagLinkSynchronizer;
+using BlueCieloECM.TagLinkSynchronizer.Logging;
 using BlueCieloECM.TagSynchronizer.Properties;
 
 namespace  BlueCieloECM.TagSynchronizer

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using BlueCieloECM.TagSynchronizer;
 
 namespace BlueCieloECM.TagLinkSynchronizer.Editors
 {

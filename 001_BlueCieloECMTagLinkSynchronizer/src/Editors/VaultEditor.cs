@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using BlueCieloECM.TagSynchronizer;
 using BlueCieloECM.InnoCielo.Meridian.Client;
 
 namespace BlueCieloECM.TagLinkSynchronizer.Editors

@@ -1,0 +1,23 @@
+using System;
+using System.ComponentModel;
+using System.Drawing.Design;
+using BlueCieloECM.TagSynchronizer;
+
+namespace BlueCieloECM.TagLinkSynchronizer.Editors
+{
+	/// <summary>
+	/// Opens the vault selection for the VaultSettings of the program it is compiled into.
+	/// </summary>
+	public class VaultUITypeEditor : UITypeEditor
+	{
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+		{
+			return UITypeEditorEditStyle.Modal;
+		}
+
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			return new VaultEditor().ShowDialog(value as VaultSettings);
+		}
+	}
+}
