@@ -930,12 +930,10 @@ namespace  BlueCieloECM.TagSynchronizer
                         break;
 
                     case Action.Retire:
-                        // Retire looks up the trimmed name in sKeypropName, not sKeyValue. When
-                        // the tag ID comes from another column, the lookup uses a different value
-                        // than the one used for create and update.
-                        if (!vaultData.dr.IsUniqueValue(sKeypropName, sMsg ?? ""))
+                        // Retire looks up the same key value as create and update.
+                        if (!vaultData.dr.IsUniqueValue(sKeypropName, sKeyValue ?? ""))
                         {
-                            oDoc = FindDoc(vaultData.dr, sMsg ?? "", sKeypropName, CurrentConfig.TagDoctype);
+                            oDoc = FindDoc(vaultData.dr, sKeyValue ?? "", sKeypropName, CurrentConfig.TagDoctype);
 
                             // if document is under change, submit
                             if (oDoc.Versionable.IsUnderRevisionByAnyone)
@@ -1222,10 +1220,8 @@ namespace  BlueCieloECM.TagSynchronizer
 
                         oPrevFolder = null;
 
-                        // Folders are looked up by their raw segment name, but new ones are named
-                        // with invalid characters replaced. A segment containing such characters
-                        // therefore gets a new folder on every run.
-                        if (!oFolder.Elements(FSObjectKind.Folder).TryGetValue(strFolderName, out oFsObject))
+                        // Folders are looked up by the same safe name that new ones are given.
+                        if (!oFolder.Elements(FSObjectKind.Folder).TryGetValue(TagSynchronizer.GetSafeFileName(strFolderName), out oFsObject))
                         {
 
                             oPrevFolder = oFolder.NewFolder();
