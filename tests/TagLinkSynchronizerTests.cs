@@ -62,6 +62,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CancelStopsTheRunWithoutCommittingOrMovingTheLastImportDate()
+		{
+			var synchronizer = Synchronizer();
+			synchronizer.StatusChanged += (sender, e) => synchronizer.CancelProcessing();
+
+			synchronizer.StartProcessing();
+
+			Assert.Contains("Operation cancelled by user", _workspace.Log("TaglinkSyncLog"));
+			Assert.Empty(Refs("D-100 Process flow diagram"));
+			Assert.Equal(System.Data.SqlTypes.SqlDateTime.MinValue.ToString(), synchronizer.LastImportDate);
+		}
+
+		[Fact]
 		public void CloudRunSendsOneLinkPerDocumentAndCountsRefusals()
 		{
 			string storeFile;

@@ -97,6 +97,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			// 
 			this.propertyGrid.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.propertyGrid.Name = "propertyGrid";
+			this.propertyGrid.PropertySort = System.Windows.Forms.PropertySort.Alphabetical;
 			// 
 			// tabCloud
 			// 

@@ -13,7 +13,9 @@ namespace BlueCieloECM.TagLinkSynchronizer
 	/// <summary>
 	/// Settings window of both programs: opens a config file (recent list), edits it in the
 	/// property grid and the Meridian Cloud tab, saves it, and runs the import with progress and
-	/// cancel. Compiled into each program with its own synchronizer.
+	/// cancel. Compiled into each program with its own synchronizer. The grid lists the properties
+	/// alphabetically: Mono's categorized view loses a category named like one of its properties
+	/// (Vault).
 	/// </summary>
 	public partial class SettingsForm : Form
 	{

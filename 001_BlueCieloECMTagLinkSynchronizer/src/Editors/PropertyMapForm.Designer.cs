@@ -15,32 +15,26 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
 
 		private void InitializeComponent()
 		{
-			this.components = new System.ComponentModel.Container();
 			this.grdMappings = new System.Windows.Forms.DataGridView();
 			this.colSource = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.colDestination = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.bsMappings = new System.Windows.Forms.BindingSource(this.components);
 			this.pnlButtons = new System.Windows.Forms.FlowLayoutPanel();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.btnOK = new System.Windows.Forms.Button();
 			// 
 			// grdMappings
 			// 
-			this.grdMappings.AutoGenerateColumns = false;
 			this.grdMappings.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] { this.colSource, this.colDestination });
-			this.grdMappings.DataSource = this.bsMappings;
 			this.grdMappings.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.grdMappings.Name = "grdMappings";
 			// 
 			// colSource
 			// 
-			this.colSource.DataPropertyName = "Source";
 			this.colSource.HeaderText = "Source";
 			this.colSource.Width = 200;
 			// 
 			// colDestination
 			// 
-			this.colDestination.DataPropertyName = "Destination";
 			this.colDestination.HeaderText = "Destination";
 			this.colDestination.Width = 250;
 			// 
@@ -63,6 +57,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
 			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOK.Name = "btnOK";
 			this.btnOK.Text = "OK";
+			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
 			// 
 			// PropertyMapForm
 			// 
@@ -79,7 +74,6 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
 		private System.Windows.Forms.DataGridView grdMappings;
 		private System.Windows.Forms.DataGridViewTextBoxColumn colSource;
 		private System.Windows.Forms.DataGridViewTextBoxColumn colDestination;
-		private System.Windows.Forms.BindingSource bsMappings;
 		private System.Windows.Forms.FlowLayoutPanel pnlButtons;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
