@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using MySqlConnector;
 using Xunit;
@@ -18,7 +19,8 @@ namespace Tests
 	/// <summary>
 	/// Each test works in a folder of its own: a copy of the example vault (MERIDIAN_VAULT_DIR points
 	/// there), a copy of an example config pointed at the tagtest database and the folder's logs,
-	/// and the example rows loaded afresh into tagtest.
+	/// and the example rows loaded afresh into tagtest. Earlier tests' last-import markers, which the
+	/// programs keep beside the (test host) executable, are removed.
 	/// </summary>
 	public class Workspace
 	{
@@ -31,6 +33,8 @@ namespace Tests
 			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 			File.Copy(Path.Combine(Examples, "Plant.vault.xml"), Path.Combine(Folder, "Plant.vault.xml"));
 			Environment.SetEnvironmentVariable("MERIDIAN_VAULT_DIR", Folder);
+			foreach (var marker in Directory.GetFiles(Path.GetDirectoryName(Application.ExecutablePath), "lastimport-" + new string('?', 32) + "-tag*.ini.log"))
+				File.Delete(marker);
 			var script = File.ReadAllText(Path.Combine(Examples, "tagdemo.sql")).Replace("tagdemo", "tagtest");
 			Sql(script.Substring(0, script.IndexOf("CREATE USER")));
 		}
