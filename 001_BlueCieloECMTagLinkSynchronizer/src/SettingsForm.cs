@@ -118,9 +118,14 @@ namespace BlueCieloECM.TagLinkSynchronizer
 #endif
 			progressBar.Value = 0;
 			lblStatus.Text = "Running...";
-			btnRun.Enabled = btnOpen.Enabled = cboRecent.Enabled = propertyGrid.Enabled = false;
-			btnCancel.Enabled = true;
+			SetRunning(true);
 			importWorker.RunWorkerAsync();
+		}
+
+		private void SetRunning(bool running)
+		{
+			btnRun.Enabled = btnOpen.Enabled = cboRecent.Enabled = propertyGrid.Enabled = !running;
+			btnCancel.Enabled = running;
 		}
 
 		private void btnCancel_Click(object sender, EventArgs e)
@@ -135,8 +140,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
 
 		private void importWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
-			btnRun.Enabled = btnOpen.Enabled = cboRecent.Enabled = propertyGrid.Enabled = true;
-			btnCancel.Enabled = false;
+			SetRunning(false);
 			lblStatus.Text = e.Error == null ? "Import finished" : "Import failed";
 			if (e.Error != null) ShowError(e.Error);
 		}

@@ -187,9 +187,12 @@ namespace BlueCieloECM.InnoCielo.Meridian.Server
 			}
 		}
 
+		/// <summary>The start of each child folder's path.</summary>
+		private string ChildPrefix { get { return Path == "\\" ? Path : Path + "\\"; } }
+
 		public Dictionary<string, BCFSObject> Elements(FSObjectKind kind)
 		{
-			var prefix = Path == "\\" ? "\\" : Path + "\\";
+			var prefix = ChildPrefix;
 			return _repository.Data.Folders
 				.Where(f => f.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && f.Length > prefix.Length && f.IndexOf('\\', prefix.Length) < 0)
 				.ToDictionary(f => f.Substring(prefix.Length), f => (BCFSObject)new BCFolder(_repository, f), StringComparer.OrdinalIgnoreCase);
@@ -197,7 +200,7 @@ namespace BlueCieloECM.InnoCielo.Meridian.Server
 
 		public BCFolder NewFolder()
 		{
-			var path = (Path == "\\" ? "\\" : Path + "\\") + "New Folder " + Guid.NewGuid().ToString("N");
+			var path = ChildPrefix + "New Folder " + Guid.NewGuid().ToString("N");
 			_repository.Data.Folders.Add(path);
 			return new BCFolder(_repository, path);
 		}
