@@ -59,6 +59,7 @@ namespace Tests
 			var log = _workspace.Log("TaglinkSyncLog");
 			Assert.Contains("Reference already exists: from P-101 to D-100 Process flow diagram", log);
 			Assert.Contains("Links exisiting: 3", log);
+			Assert.Contains("Links created: 0", log);
 		}
 
 		[Fact]

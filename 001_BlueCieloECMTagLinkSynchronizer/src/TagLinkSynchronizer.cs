@@ -168,8 +168,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
         #region PRIVATE PROPERTIES
 
         /// <summary>
-        /// These totals are never reset between runs on one instance, except in ImportCloud, so the
-        /// on-premise summaries accumulate.
+        /// Run totals, reset at the start of each run; _batchCount is not reset.
         /// </summary>
         private long _totalRecordsProcessed = 0;
         private long _totalLinksProcessed = 0;
@@ -261,6 +260,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
             // Clears any earlier cancel so that the instance can be run again after
             // CancelProcessing.
             _cancelled = false;
+            _totalRecordsProcessed = _totalLinksProcessed = _totalLinksCreated = _totalLinksExisting = _totalDocumentsMissing = _totaltagObjectsMissing = _totalErrors = 0;
 
             // Validate properties
             if (CurrentConfigFile.Length == 0)
