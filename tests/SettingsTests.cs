@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Xunit;
 using LinkSettings = BlueCieloECM.TagLinkSynchronizer.Settings;
 using TagSettings = BlueCieloECM.TagSynchronizer.Settings;
@@ -11,6 +13,7 @@ namespace Tests
 		private readonly Workspace _workspace = new Workspace();
 		private const string WithPassword = "Data Source=localhost;Initial Catalog=tagtest;User ID=tagsync;Password=tagsync";
 		private const string WithoutPassword = "Data Source=localhost;Initial Catalog=tagtest;Integrated Security=true";
+		private const string WithPwd = "Data Source=localhost;Initial Catalog=tagtest;UID=tagsync;Pwd = tagsecret";
 
 		[Fact]
 		public void ConfigSavedByEitherProgramLoadsBackWithItsSecretsProtected()
@@ -45,6 +48,25 @@ namespace Tests
 			Assert.Equal("subscription-key", tagLoaded.MeridianCloudApiSubscriptionKey);
 			Assert.Equal(new[] { "A", "U" }, tagLoaded.ActionAdd);
 			Assert.Equal(4, tagLoaded.PropertyMappings.Count);
+
+			// A Pwd password is protected too, and settings loaded and dropped do not write the
+			// file again.
+			LoadAndDrop(linkFile, tagFile);
+			linkLoaded.ImportDBConnectionString = tagLoaded.ImportDBConnectionString = WithPwd;
+			linkLoaded.Save();
+			tagLoaded.Save();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.DoesNotContain("tagsecret", File.ReadAllText(linkFile) + File.ReadAllText(tagFile));
+			Assert.Equal(WithPwd, new LinkSettings(linkFile).ImportDBConnectionString);
+			Assert.Equal(WithPwd, new TagSettings(tagFile).ImportDBConnectionString);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void LoadAndDrop(string linkFile, string tagFile)
+		{
+			new LinkSettings(linkFile);
+			new TagSettings(tagFile);
 		}
 
 		[Fact]

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing.Design;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms.Design;
 using BlueCieloECM.TagLinkSynchronizer.Editors;
 using BlueCieloECM.TagSynchronizer;
@@ -267,8 +268,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
 
 		public void Save()
 		{
-			// With no file name this does nothing, so settings built with the parameterless
-			// constructor are never written implicitly.
+			// With no file name (settings built with the parameterless constructor) this does nothing.
 			if (FileName != null && FileName != "")
 				Save(FileName);
 		}
@@ -277,9 +277,9 @@ namespace BlueCieloECM.TagLinkSynchronizer
 		{
 			var ini = new IniFile(fileName);
 
-			// Only a string holding a non-empty PASSWORD= (any case) is written protected;
-			// "Password=;" or no password is stored as plain text.
-			if ((ExportDBConnectionString != null) && ExportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=") && (!ExportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=;")))
+			// Only a string holding a non-empty Password or Pwd value (any case, spaces allowed
+			// around "=") is written protected; an empty or missing password is stored as plain text.
+			if ((ExportDBConnectionString != null) && Regex.IsMatch(ExportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
 			{
 				ini.WriteSecuredValue("ExportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
 			}
@@ -299,7 +299,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			ini.WriteValue("VaultInfo", "DocProperty", DocProperty.ToString());
 			ini.WriteValue("VaultInfo", "ReferenceDirection", ReferenceDirection.ToString());
 			ini.WriteValue("VaultInfo", "TagDocType", TagDocType.ToString());
-			if ((ImportDBConnectionString != null) && ImportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=") && (!ImportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=;")))
+			if ((ImportDBConnectionString != null) && Regex.IsMatch(ImportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
 			{
 				ini.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
 			}
@@ -351,15 +351,6 @@ namespace BlueCieloECM.TagLinkSynchronizer
 		{
 			FileName = fileName;
 			Load();
-		}
-
-		/// <summary>
-		/// Runs on garbage collection and writes the file again, so unsaved edits in a discarded
-		/// instance still reach disk when FileName is set.
-		/// </summary>
-		~Settings()
-		{
-			Save();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms.Design;
 using Editors = BlueCieloECM.TagLinkSynchronizer.Editors;
 
@@ -260,7 +261,7 @@ namespace BlueCieloECM.TagSynchronizer
 			var config = new IniFile(fileName);
 
 			//When securing, save the original string, otherwise save the built connection string
-			if ((ExportDBConnectionString != null) && ExportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=") && (!ExportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=;")))
+			if ((ExportDBConnectionString != null) && Regex.IsMatch(ExportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
 			{
 				config.WriteSecuredValue("ImportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
 			}
@@ -285,7 +286,7 @@ namespace BlueCieloECM.TagSynchronizer
 
 			//Import DB
 			//When securing, save the original string, otherwise save the built connection string
-			if ((ImportDBConnectionString != null) && ImportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=") && (!ImportDBConnectionString.ToString().ToUpper().Contains("PASSWORD=;")))
+			if ((ImportDBConnectionString != null) && Regex.IsMatch(ImportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
 			{
 				config.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
 			}
@@ -346,17 +347,13 @@ namespace BlueCieloECM.TagSynchronizer
 		public Settings()
 		{
 			PropertyMappings = new PropertyMap();
+			Vault = new VaultSettings();
 		}
 
 		public Settings(string fileName)
 		{
 			FileName = fileName;
 			Load();
-		}
-
-		~Settings()
-		{
-			Save();
 		}
 	}
 }
