@@ -29,6 +29,11 @@ namespace Tests
 		public void OnPremiseRunLinksEachDocumentToItsTagObjects()
 		{
 			var synchronizer = Synchronizer();
+			// A log folder of "" means the current folder.
+			Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(_workspace.Folder, "logs")).FullName);
+			synchronizer.CurrentConfig.LogDirectory = "";
+			var change = _workspace.OnceASecondLater("UPDATE taglinks SET TagNumbers = 'V-201;P-102', Modified = NOW() WHERE DocNumber = 'D-200' AND TagNumbers = 'V-201'");
+			synchronizer.StatusChanged += (sender, e) => change();
 
 			synchronizer.StartProcessing();
 
@@ -41,6 +46,9 @@ namespace Tests
 			Assert.Single(_workspace.Column("SELECT RunAt FROM export_log"));
 			var marker = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "lastimport-" + Path.GetFileName(synchronizer.CurrentConfigFile) + ".log");
 			Assert.True(DateTime.Parse(File.ReadAllLines(marker)[0]) > DateTime.Now.AddMinutes(-5));
+			// The row changed during the run is read by the next one.
+			synchronizer.StartProcessing();
+			Assert.Equal(new[] { "T201:", "T102:" }, Refs("D-200 Piping layout"));
 		}
 
 		[Fact]
@@ -96,6 +104,9 @@ namespace Tests
 			Assert.Contains("Links errored: 0", log);
 			Assert.Contains("Links errored: 2", log);
 			Assert.Contains("(401) Unauthorized", log);
+			_workspace.Sql("DELETE FROM taglinks");
+			synchronizer.StartProcessing();
+			Assert.Contains("Records processed: 0", _workspace.Log("TaglinkSyncLog"));
 		}
 
 		[Fact]

@@ -57,6 +57,19 @@ namespace Tests
 			}
 		}
 
+		/// <summary>An action that runs the SQL on its first call only, once the current second has passed.</summary>
+		public Action OnceASecondLater(string sql)
+		{
+			var done = false;
+			return () =>
+			{
+				if (done) return;
+				done = true;
+				System.Threading.Thread.Sleep(1100);
+				Sql(sql);
+			};
+		}
+
 		public List<string> Column(string sql)
 		{
 			using (var connection = new MySqlConnection("Server=localhost;Database=tagtest;User ID=tagsync;Password=tagsync"))

@@ -280,7 +280,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
             // This second listener is given TraceLevel.Error, so the error log receives error
             // traces.
             loge = new LogFileTraceListener(Path.Combine(CurrentConfig.LogErrorDirectory, "TagLinkSyncError.log"), true, System.Diagnostics.TraceLevel.Error);
-            log.TraceLevelExclusive = true;
+            loge.TraceLevelExclusive = true;
             System.Diagnostics.Trace.Listeners.Add(loge);
 
 
@@ -335,9 +335,8 @@ namespace BlueCieloECM.TagLinkSynchronizer
             _totalRecordsProcessed = 0;
             _totalErrors = 0;
 
-            // This indexes sd.Rows[0], so an empty result throws here and is reported through
-            // StartProcessing's error mail.
-            var fieldIndexes = new MeridianCloudFields(sd.Rows[0].Table.Columns, CurrentConfig);
+            // The columns are taken from sd.Rows[0]; an empty result has no rows to import.
+            var fieldIndexes = sd.Rows.Count > 0 ? new MeridianCloudFields(sd.Rows[0].Table.Columns, CurrentConfig) : null;
 
             // Rows with a blank related asset id are dropped, and the rest are grouped by the
             // first column, so each group is handled as a single import.
@@ -352,6 +351,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
                     var result = MeridianCloudTagSynchonizer.Import(rows.ToList(), CurrentConfig, fieldIndexes);
                     count++;
                     _totalRecordsProcessed++;
+                    _totalLinksProcessed++;
                     // Success is recognised by the text "Imported tag link" in the result; any
                     // other result counts as an error.
                     if (result.IndexOf("Imported tag link") >= 0)
@@ -396,6 +396,9 @@ namespace BlueCieloECM.TagLinkSynchronizer
 
             string Since = DateTime.Parse(LastImportDate).ToString("yyyy/MM/dd HH:mm:ss");
             SourceData sd = new SourceData(CurrentConfig);
+            // The next run starts from the time the rows were read, so rows changed during this run
+            // are read again.
+            string ReadTime = GetNowDate();
             sd.GetData(Since);
 
             VaultData vd;
@@ -442,7 +445,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
                 // separately.
                 System.Diagnostics.Trace.WriteLine("    Total Links: " + (_totalLinksCreated + _totalLinksExisting + _totalErrors).ToString());
                 System.Diagnostics.Trace.WriteLine("");
-                LastImportDate = GetNowDate();
+                LastImportDate = ReadTime;
             }
             else
             {

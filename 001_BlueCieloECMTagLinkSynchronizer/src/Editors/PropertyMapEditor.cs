@@ -35,6 +35,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
                 else { MessageBox.Show(x.Message + Environment.NewLine + Environment.NewLine + x.InnerException.Message, "Error in PropertyMap selection", MessageBoxButtons.OK, MessageBoxIcon.Warning); }
             }
 
+            frmPropertyMapForm.Dispose();
             // The visual style state is reset after the dialog on every path, including errors.
             Application.VisualStyleState = System.Windows.Forms.VisualStyles.VisualStyleState.ClientAndNonClientAreasEnabled;
             return result;

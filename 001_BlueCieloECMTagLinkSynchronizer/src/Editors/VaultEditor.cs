@@ -36,6 +36,9 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
                 // holds at that point is returned.
                 if (frmOpenVaultDialog.ShowDialog())
                 {
+                    // The properties are read first, so when the vault cannot be opened the
+                    // settings are left as they were.
+                    var properties = frmOpenVaultDialog.Repository.Environment.AllDocumentProperties;
                     result.DatastoreName = frmOpenVaultDialog.DataStoreName;
                     result.VaultName = frmOpenVaultDialog.VaultName;
                     result.MachineName = frmOpenVaultDialog.MachineName;
@@ -43,7 +46,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
                     // vault just chosen.
                     result.AllProperties.Clear();
 
-                    foreach (InnoCielo.Meridian.Server.BCPropertyDef iDef in frmOpenVaultDialog.Repository.Environment.AllDocumentProperties)
+                    foreach (InnoCielo.Meridian.Server.BCPropertyDef iDef in properties)
                     {
                         result.AllProperties.Add(iDef.FullName);
                     }

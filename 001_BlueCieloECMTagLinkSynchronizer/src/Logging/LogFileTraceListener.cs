@@ -99,6 +99,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 		/// </summary>
 		public override void Close() 
 		{
+			CloseLogFile();
 			base.Close();
 		}
 		
@@ -108,7 +109,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 		/// <param name="message">The message to write to the log.</param>
 		public override void WriteLine(string message)
 		{
-			if ((_traceLevel & TraceLevel.Info) == TraceLevel.Info) WriteToLog(message);
+			if (_traceLevel >= TraceLevel.Info) WriteToLog(message);
 		}
 
 		/// <summary>
@@ -117,7 +118,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 		/// <param name="message">The message to write to the log.</param>
 		public override void Write(string message)
 		{
-			if ((_traceLevel & TraceLevel.Info) == TraceLevel.Info) WriteToLog(message);
+			if (_traceLevel >= TraceLevel.Info) WriteToLog(message);
 		}
 
 		/// <summary>
@@ -138,12 +139,11 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 			}
 			else
 			{
-				// TraceLevel values are compared bitwise: with Info (3), Error (1) and Warning (2)
-				// both pass because 3 & 1 = 1 and 3 & 2 = 2; with Verbose (4), 4 & 1 = 0, so
-				// errors are dropped.
-				if (eventType == TraceEventType.Error && (_traceLevel & TraceLevel.Error) != TraceLevel.Error) doNotLog = true;	// LogFileTraceListener._traceLevel
-				if (eventType == TraceEventType.Information && (_traceLevel & TraceLevel.Info) != TraceLevel.Info) doNotLog = true;
-				if (eventType == TraceEventType.Warning && (_traceLevel & TraceLevel.Warning) != TraceLevel.Warning) doNotLog = true;
+				// Each level includes the ones below it: Info (3) lets Error (1) and Warning (2)
+				// through, and Verbose (4) lets all three through.
+				if (eventType == TraceEventType.Error && _traceLevel < TraceLevel.Error) doNotLog = true;	// LogFileTraceListener._traceLevel
+				if (eventType == TraceEventType.Information && _traceLevel < TraceLevel.Info) doNotLog = true;
+				if (eventType == TraceEventType.Warning && _traceLevel < TraceLevel.Warning) doNotLog = true;
 			}
 			
 			if (!doNotLog) WriteToLog(string.Format("[{0}] {1}", eventType.ToString(), message));
@@ -156,7 +156,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 		private void OpenLogFile()
 		{
 			CloseLogFile();
-			if (!Directory.Exists(Path.GetDirectoryName(FileName))) Directory.CreateDirectory(Path.GetDirectoryName(FileName));
+			if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(FileName)))) Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FileName)));
 			// Append keeps earlier entries, and FileShare.Read lets other programs read the log
 			// while it is open.
 			_logFile = new StreamWriter(new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.Read));
