@@ -26,7 +26,12 @@ namespace Tests
 		[Fact]
 		public void OnPremiseRunCreatesUpdatesAndRetiresTagsAndWritesTheResults()
 		{
-			Synchronizer().StartProcessing();
+			_workspace.Sql("UPDATE tags SET ContentFile = 'examples/content/P-101.txt' WHERE TagNumber = 'P-301'");
+			var synchronizer = Synchronizer();
+			var change = _workspace.OnceASecondLater("UPDATE tags SET Description = 'Feed pump, changed', Modified = NOW() WHERE TagNumber = 'P-101'");
+			synchronizer.StatusChanged += (sender, e) => change();
+
+			synchronizer.StartProcessing();
 
 			var updated = _workspace.Document("P-101");
 			Assert.Equal("Feed pump, renewed", Workspace.Value(updated, "Custom.Description"));
@@ -37,6 +42,7 @@ namespace Tests
 			Assert.Equal(@"\Tags\Area3", (string)created.Attribute("Folder"));
 			Assert.Equal("Released", (string)created.Attribute("Status"));
 			Assert.Equal("Pump", Workspace.Value(created, "Custom.TagType"));
+			Assert.True(File.Exists(Path.Combine(_workspace.Folder, "Plant.vault.xml.content", (string)created.Attribute("Content"))));
 			Assert.Equal("Retired", (string)_workspace.Document("V-201").Attribute("Status"));
 			Assert.Equal(new[] { "P-101=OK", "P-301=OK", "Q-404=FAIL", "V-201=OK" }, Results());
 			var log = _workspace.Log("TagSyncLog");
@@ -46,6 +52,9 @@ namespace Tests
 			Assert.Contains("Tags retired: 1", log);
 			Assert.Contains("Tags errored: 1", log);
 			Assert.Single(_workspace.Column("SELECT RunAt FROM export_log"));
+			// The row changed during the run is read by the next one.
+			synchronizer.StartProcessing();
+			Assert.Equal("Feed pump, changed", Workspace.Value(_workspace.Document("P-101"), "Custom.Description"));
 		}
 
 		[Fact]
@@ -64,6 +73,9 @@ namespace Tests
 			Assert.Equal("Area/3", tags[1]["FunctionalLocation"]);
 			Assert.Contains("Imported tag: P-301", _workspace.Log("TagSyncLog"));
 			Assert.Contains("Tags imported: 4", _workspace.Log("TagSyncLog"));
+			_workspace.Sql("DELETE FROM tags");
+			synchronizer.StartProcessing();
+			Assert.Contains("Tags imported: 0", _workspace.Log("TagSyncLog"));
 		}
 
 		[Fact]
@@ -100,6 +112,7 @@ namespace Tests
 			var mappings = synchronizer.CurrentConfig.PropertyMappings;
 			mappings.Add(new MappedProperty("//Constant text", "Custom.DocNumber"));
 			mappings.Single(m => m.Source == "Description").Source = "Description,4";
+			mappings.Single(m => m.Source == "Area").Source = "Area,10";
 
 			synchronizer.StartProcessing();
 

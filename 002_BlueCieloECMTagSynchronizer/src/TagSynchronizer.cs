@@ -413,9 +413,8 @@ namespace  BlueCieloECM.TagSynchronizer
 
 
 
-            // Column layout comes from the first row. An empty result set throws here before any
-            // record runs, so no date is saved.
-            MeridianCloudFields meridianCloudFields = new MeridianCloudFields(sourcedata.Rows[0].Table.Columns, CurrentConfig);
+            // Column layout comes from the first row. An empty result set has no records to run.
+            MeridianCloudFields meridianCloudFields = sourcedata.Rows.Count > 0 ? new MeridianCloudFields(sourcedata.Rows[0].Table.Columns, CurrentConfig) : null;
 
             foreach (DataRow oRs in sourcedata.Rows)
             {
@@ -484,6 +483,9 @@ namespace  BlueCieloECM.TagSynchronizer
             //
             SourceData sourcedata = new SourceData(CurrentConfig);
 
+            // The next run starts from the time the rows were read, so rows changed during this
+            // run are read again.
+            String strReadDate = GetNowDate();
             sourcedata.GetData(strDate);
 
 
@@ -570,7 +572,7 @@ namespace  BlueCieloECM.TagSynchronizer
                     sourcedata.Commit();
                 }
 
-                LastImportDate = GetNowDate();
+                LastImportDate = strReadDate;
 
             }
             else
@@ -756,16 +758,16 @@ namespace  BlueCieloECM.TagSynchronizer
                             { 
                                 // test for substring
                                 int startpos=CurrentConfig.PropertyMappings.MappedFields[i].IndexOf(",");
-                                // "FIELD,N" takes the first N characters of FIELD. Substring
-                                // throws if the value is shorter than N, and an unparsable N gives
-                                // 0, which yields an empty string.
+                                // "FIELD,N" takes the first N characters of FIELD, or all of a
+                                // shorter value, and an unparsable N gives 0, which yields an
+                                // empty string.
                                 if(startpos>=0)
                                 {
                                     string field = CurrentConfig.PropertyMappings.MappedFields[i].Substring(0,startpos);
                                     int length = 0;
                                     int.TryParse(CurrentConfig.PropertyMappings.MappedFields[i].Substring(startpos+1),out length);
 
-                                    oVal[i] = rs[field].ToString().Substring(0, length);
+                                    oVal[i] = rs[field].ToString().Substring(0, Math.Min(length, rs[field].ToString().Length));
                                 }
                                 else
 
@@ -876,7 +878,7 @@ namespace  BlueCieloECM.TagSynchronizer
                                     int length = 0;
                                     int.TryParse(CurrentConfig.PropertyMappings.MappedFields[i].Substring(startpos+1),out length);
 
-                                    oaryVal[i] = rs[field].ToString().Substring(0, length);
+                                    oaryVal[i] = rs[field].ToString().Substring(0, Math.Min(length, rs[field].ToString().Length));
                                 }
                                 else
 
@@ -918,6 +920,11 @@ namespace  BlueCieloECM.TagSynchronizer
                         //
                         if (!String.IsNullOrEmpty(CurrentConfig.VersionField) && !String.IsNullOrEmpty(rs[CurrentConfig.VersionField].ToString()))
                             oDoc.Versionable.VersionNr = rs[CurrentConfig.VersionField].ToString();
+                        //
+                        // load file
+                        //
+                        if (!String.IsNullOrEmpty(CurrentConfig.ImportPathField) && !String.IsNullOrEmpty(rs[CurrentConfig.ImportPathField].ToString()))
+                            LoadDocument(oDoc, rs[CurrentConfig.ImportPathField].ToString());
 
                         if (oDoc.Versionable.IsUnderRevisionByAnyone)
                             SubmitWorkingCopy(0, oDoc,"Auto release by AMMTAGSynch");
