@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing.Design;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms.Design;
 using BlueCieloECM.TagLinkSynchronizer.Editors;
 using BlueCieloECM.TagSynchronizer;
@@ -277,9 +276,8 @@ namespace BlueCieloECM.TagLinkSynchronizer
 		{
 			var ini = new IniFile(fileName);
 
-			// Only a string holding a non-empty Password or Pwd value (any case, spaces allowed
-			// around "=") is written protected; an empty or missing password is stored as plain text.
-			if ((ExportDBConnectionString != null) && Regex.IsMatch(ExportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
+			// An empty or missing password is stored as plain text.
+			if (SecurityHelper.HoldsPassword(ExportDBConnectionString))
 			{
 				ini.WriteSecuredValue("ExportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
 			}
@@ -299,7 +297,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			ini.WriteValue("VaultInfo", "DocProperty", DocProperty.ToString());
 			ini.WriteValue("VaultInfo", "ReferenceDirection", ReferenceDirection.ToString());
 			ini.WriteValue("VaultInfo", "TagDocType", TagDocType.ToString());
-			if ((ImportDBConnectionString != null) && Regex.IsMatch(ImportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
+			if (SecurityHelper.HoldsPassword(ImportDBConnectionString))
 			{
 				ini.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
 			}

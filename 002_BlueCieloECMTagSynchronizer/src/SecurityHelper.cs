@@ -1,6 +1,7 @@
 using System.Linq;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 
 
@@ -27,6 +28,15 @@ namespace BlueCieloECM.TagSynchronizer
 			return string.IsNullOrEmpty(protectedText)
 				? null
 				: AesDecrypt(PrintableToBytes(protectedText), Key, InitializationVector);
+		}
+
+		/// <summary>
+		/// True when a connection string holds a non-empty Password or Pwd value (any case, spaces
+		/// allowed around "="); such strings are written protected.
+		/// </summary>
+		public static bool HoldsPassword(string connectionString)
+		{
+			return connectionString != null && Regex.IsMatch(connectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase);
 		}
 
 		// -- SUPPORT

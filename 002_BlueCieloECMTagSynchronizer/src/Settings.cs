@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms.Design;
 using Editors = BlueCieloECM.TagLinkSynchronizer.Editors;
 
@@ -261,7 +260,7 @@ namespace BlueCieloECM.TagSynchronizer
 			var config = new IniFile(fileName);
 
 			//When securing, save the original string, otherwise save the built connection string
-			if ((ExportDBConnectionString != null) && Regex.IsMatch(ExportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
+			if (SecurityHelper.HoldsPassword(ExportDBConnectionString))
 			{
 				config.WriteSecuredValue("ImportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
 			}
@@ -286,7 +285,7 @@ namespace BlueCieloECM.TagSynchronizer
 
 			//Import DB
 			//When securing, save the original string, otherwise save the built connection string
-			if ((ImportDBConnectionString != null) && Regex.IsMatch(ImportDBConnectionString, @"(PASSWORD|PWD)\s*=\s*[^;\s]", RegexOptions.IgnoreCase))
+			if (SecurityHelper.HoldsPassword(ImportDBConnectionString))
 			{
 				config.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
 			}
