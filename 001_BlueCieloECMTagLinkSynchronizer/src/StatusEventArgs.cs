@@ -1,5 +1,3 @@
-using BlueCieloECM.InnoCielo.Meridian.Server;
-using BlueCieloECM.TagLinkSynchronizer;
 using System;
 
 namespace BlueCieloECM.TagLinkSynchronizer
