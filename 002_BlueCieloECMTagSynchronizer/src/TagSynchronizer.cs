@@ -394,7 +394,7 @@ namespace  BlueCieloECM.TagSynchronizer
         {
             CurrentConfig.SkipModifiedArgument = true;
 
-            long cont = 0;
+            long count = 0;
 
             // LastImportDate falls back to SqlDateTime.MinValue when no marker file exists, so the
             // first run selects everything. The stored text must stay parseable by DateTime.Parse
@@ -421,7 +421,7 @@ namespace  BlueCieloECM.TagSynchronizer
                 if (!_cancelled)
                 {
                     string strMessage = _meridianCloudTagSynchonizer.Import(oRs, CurrentConfig, meridianCloudFields);
-                    cont++;
+                    count++;
 
 
                     Trace.WriteLine(strMessage);
@@ -437,7 +437,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         _totalErrors++;
                     }
 
-                    OnStatusChanged(new StatusEventArgs("", cont, sourcedata.Rows.Count));
+                    OnStatusChanged(new StatusEventArgs("", count, sourcedata.Rows.Count));
 
                 }
             }
@@ -452,7 +452,7 @@ namespace  BlueCieloECM.TagSynchronizer
                 //
                 // save result to DB
                 //
-                if (CurrentConfig.ResultField.ToString().Length > 0)
+                if (CurrentConfig.ResultField.Length > 0)
                 {
                     sourcedata.Commit();
                 }
@@ -493,7 +493,7 @@ namespace  BlueCieloECM.TagSynchronizer
             // get Vault Data
             VaultData vaultData = GetVaultData();
 
-            long cont = 0;
+            long count = 0;
 
             foreach (DataRow oRs in sourcedata.Rows)
             {
@@ -515,7 +515,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         // vault work.
                         vaultData = GetVaultData();
 
-                        if (CurrentConfig.ResultField.ToString().Length > 0)
+                        if (CurrentConfig.ResultField.Length > 0)
                         {
                             sourcedata.Commit();
                         }
@@ -525,7 +525,7 @@ namespace  BlueCieloECM.TagSynchronizer
 
                     _batchCount++;
                     ImportOneRecord(oRs, ref vaultData, ref strMessage);
-                    cont++;
+                    count++;
 
 
                     Trace.WriteLine(strMessage);
@@ -549,7 +549,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         _totalErrors++;
                     }
 
-                    OnStatusChanged(new StatusEventArgs("", cont, sourcedata.Rows.Count));
+                    OnStatusChanged(new StatusEventArgs("", count, sourcedata.Rows.Count));
 
                 }
             }
@@ -567,7 +567,7 @@ namespace  BlueCieloECM.TagSynchronizer
                 //
                 // save result to DB
                 //
-                if (CurrentConfig.ResultField.ToString().Length > 0)
+                if (CurrentConfig.ResultField.Length > 0)
                 {
                     sourcedata.Commit();
                 }
@@ -640,17 +640,17 @@ namespace  BlueCieloECM.TagSynchronizer
 
         private void ImportOneRecord(DataRow rs, ref VaultData vaultData, ref string message)
         {
-            string sMsg = string.Empty;
+            string sTagName = string.Empty;
 
             try
             {
-                sMsg = rs[CurrentConfig.ImportDBNameField].ToString().Trim();
+                sTagName = rs[CurrentConfig.ImportDBNameField].ToString().Trim();
 
                 // A blank name field returns with an empty message, which the caller counts as an
                 // error.
-                if (string.IsNullOrEmpty(sMsg)) return;
+                if (string.IsNullOrEmpty(sTagName)) return;
 
-                string sName = GetSafeFileName(sMsg);
+                string sName = GetSafeFileName(sTagName);
                 if (!String.IsNullOrEmpty(CurrentConfig.TagDocExt)) sName += CurrentConfig.TagDocExt;
 
                 BCDocument oDoc;
@@ -673,7 +673,7 @@ namespace  BlueCieloECM.TagSynchronizer
                     // When the tag ID property has no mapping, the raw trimmed name is used as the
                     // key instead of a source column.
                     if (String.IsNullOrEmpty(oPropFieldName))
-                        sKeyValue = sMsg;
+                        sKeyValue = sTagName;
                     else
                         sKeyValue = rs[oPropFieldName].ToString();
                 }
@@ -684,7 +684,7 @@ namespace  BlueCieloECM.TagSynchronizer
                 {
                     if (CurrentConfig.SkipExisting)
                     {
-                        message = String.Format("Skipping existing tag: {0}", sMsg );
+                        message = String.Format("Skipping existing tag: {0}", sTagName );
                         return;
                     }
                     else
@@ -693,7 +693,7 @@ namespace  BlueCieloECM.TagSynchronizer
 
                         if (oDoc == null)
                         {
-                            message = String.Format("Tag document ({0}) is not accessible.", sMsg);
+                            message = String.Format("Tag document ({0}) is not accessible.", sTagName);
                             return;
                         }
                     }
@@ -831,7 +831,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         //
                         // notification
                         //
-                        message = "Updated tag: " + sMsg;
+                        message = "Updated tag: " + sTagName;
 
                         SetResult(rs, true);
                         break;
@@ -841,7 +841,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         // retire for a missing tag still reports a failed lookup.
                         if (CurrentConfig.SkipNonExisting)
                         {
-                            message = String.Format("Skipping non-exisiting tag: {0}", sMsg);
+                            message = String.Format("Skipping non-exisiting tag: {0}", sTagName);
                             return;
                         }
 
@@ -931,7 +931,7 @@ namespace  BlueCieloECM.TagSynchronizer
                         //
                         // notification
                         //
-                        message = "Created tag: " + sMsg;
+                        message = "Created tag: " + sTagName;
 
                         SetResult(rs, true);
                         break;
@@ -954,31 +954,31 @@ namespace  BlueCieloECM.TagSynchronizer
                                 oDoc.Workflow.ChangeState(DocumentWorkflowFlags.RetireDocument, "Auto retire by AMMTAGSync",
                                     "");
 
-                                message = "Retired tag: " + sMsg;
+                                message = "Retired tag: " + sTagName;
 
                                 SetResult(rs, true);
                             }
                             else if (oDoc.Workflow.Status == DocumentWorkflowStatus.Retired)
                             {
-                                message = "Tag already retired: " + sMsg;
+                                message = "Tag already retired: " + sTagName;
 
                                 SetResult(rs, true);
                             }
                             else
                             {
-                                message = "Unable to retire tag: " + sMsg;
+                                message = "Unable to retire tag: " + sTagName;
                                 SetResult(rs, false);
                             }
                         }
                         else
                         {
-                            message = "Failed to locate tag for retire: " + sMsg;
+                            message = "Failed to locate tag for retire: " + sTagName;
                             SetResult(rs, false);
                         }
                         break;
 
                     default:
-                        message = "Unknown action for tag: " + sMsg;
+                        message = "Unknown action for tag: " + sTagName;
                         SetResult(rs, false);
                         break;
                 }
@@ -987,7 +987,7 @@ namespace  BlueCieloECM.TagSynchronizer
             {
                 // Any failure is marked in the result column and counted as an error. The stack
                 // trace goes to the log line.
-                message = "Error importing record: " + sMsg + " - " + ex.Message +ex.StackTrace;
+                message = "Error importing record: " + sTagName + " - " + ex.Message +ex.StackTrace;
                 SetResult(rs, false);
             }
 
@@ -1192,13 +1192,12 @@ namespace  BlueCieloECM.TagSynchronizer
         {
             int i = 0;
 
-            BCFolder oPrevFolder = null;
+            BCFolder oNewFolder = null;
             BCFolder oFolder = null;
             BCFSObject oFsObject = null;
 
             String strFolderName = String.Empty;
 
-            string strInputPath = String.Empty;
 
             try
             {
@@ -1225,17 +1224,17 @@ namespace  BlueCieloECM.TagSynchronizer
                     if (strFolderName.Length > 0)
                     {
 
-                        oPrevFolder = null;
+                        oNewFolder = null;
 
                         // Folders are looked up by the same safe name that new ones are given.
                         if (!oFolder.Elements(FSObjectKind.Folder).TryGetValue(TagSynchronizer.GetSafeFileName(strFolderName), out oFsObject))
                         {
 
-                            oPrevFolder = oFolder.NewFolder();
+                            oNewFolder = oFolder.NewFolder();
 
-                            oPrevFolder.DisplayName = TagSynchronizer.GetSafeFileName(strFolderName);
+                            oNewFolder.DisplayName = TagSynchronizer.GetSafeFileName(strFolderName);
 
-                            oFolder = oPrevFolder;
+                            oFolder = oNewFolder;
 
                         }
                         else
