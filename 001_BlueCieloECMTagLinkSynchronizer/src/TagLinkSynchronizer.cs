@@ -680,11 +680,11 @@ namespace BlueCieloECM.TagLinkSynchronizer
 
         private bool SubmitWorkingCopy(int hwnd, BCDocument doc, string comment)
         {
-            BCRepository t = null;
-            t = doc.Repository;
+            BCRepository dr = null;
+            dr = doc.Repository;
             try
             {
-                if (t.WorkIsolationMode)
+                if (dr.WorkIsolationMode)
                 {
                     doc.Versionable.EndDraftVersion(EndDraftVersionFlags.None, comment);
                 }
@@ -769,7 +769,6 @@ namespace BlueCieloECM.TagLinkSynchronizer
             name = name.Replace("@", "_");
             name = name.Replace("!", "_");
             name = name.Replace("^", "_");
-            name = name.Replace("\'", "_");
             name = name.Replace("\"", "_");
             name = name.Replace("'", "_");
             name = name.Replace(",", "_");
@@ -793,7 +792,7 @@ namespace BlueCieloECM.TagLinkSynchronizer
                 MailMessage msg = null;
                 msg = new MailMessage();
                 msg.Subject = ssubject;
-                msg.From = new MailAddress(sto, sto + " (InnoCielo Publisher - Do not reply)"); ;
+                msg.From = new MailAddress(sto, sto + " (InnoCielo Publisher - Do not reply)");
                 msg.To.Add(sto);
                 msg.IsBodyHtml = true;
                 msg.Body = sbody;
@@ -821,16 +820,15 @@ namespace BlueCieloECM.TagLinkSynchronizer
         public BCFolder CreatePath(BCRepository dr, string path)
         {
             int index = 0;
-            BCFolder xf = null;
-            BCFolder x = null;
+            BCFolder folder = null;
+            BCFolder newFolder = null;
             BCFSObject obj = null;
-            string s = String.Empty;
-            string oldpath = String.Empty;
+            string folderName = String.Empty;
             //  The first character in a path cannot be a slash or it will create a path one deeper
             //  than desired
             try
             {
-                xf = dr.Root;
+                folder = dr.Root;
                 if (!path.EndsWith("\\"))
                 {
                     path = path + "\\";
@@ -841,26 +839,26 @@ namespace BlueCieloECM.TagLinkSynchronizer
                 index = path.IndexOf("\\");
                 while (index >= 0)
                 {
-                    s = path.Substring(0, index);
+                    folderName = path.Substring(0, index);
                     // Empty segments from doubled separators are skipped.
-                    if (s.Length > 0)
+                    if (folderName.Length > 0)
                     {
-                        x = null;
-                        if (!xf.Elements(FSObjectKind.Folder).TryGetValue(s, out obj))
+                        newFolder = null;
+                        if (!folder.Elements(FSObjectKind.Folder).TryGetValue(folderName, out obj))
                         {
-                            x = xf.NewFolder();
-                            x.DisplayName = s;
-                            xf = x;
+                            newFolder = folder.NewFolder();
+                            newFolder.DisplayName = folderName;
+                            folder = newFolder;
                         }
                         else
                         {
-                            xf = (BCFolder)obj;
+                            folder = (BCFolder)obj;
                         }
                     }
                     path = path.Substring(index + 1);
                     index = path.IndexOf("\\");
                 }
-                return xf;
+                return folder;
             }
             catch (Exception e)
             {
