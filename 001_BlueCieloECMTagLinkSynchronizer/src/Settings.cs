@@ -216,7 +216,6 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			ImportDBConnectionString = settings.ReadSecuredValue("ImportDB", "ConnectionString", true);
 			DatabasePath = settings.ReadValue("ImportDB", "DatabasePath");
 			ImportDBSelectionCommand = settings.ReadValue("ImportDB", "SelectionCommand");
-			DatabasePath = settings.ReadValue("ImportDB", "DatabasePath");
 			// Any stored value other than "FALSE" (any case) turns this on, so "no" or "0" reads
 			// as true; an absent key defaults to off.
 			SkipModifiedArgument = settings.ReadValue("ImportDB", "SkipModifiedArgument", "FALSE").ToUpper() == "FALSE" ? false : true;
@@ -279,11 +278,11 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			// An empty or missing password is stored as plain text.
 			if (SecurityHelper.HoldsPassword(ExportDBConnectionString))
 			{
-				ini.WriteSecuredValue("ExportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
+				ini.WriteSecuredValue("ExportDB", "ConnectionString", ExportDBConnectionString ?? "");
 			}
 			else
 			{
-				ini.WriteValue("ExportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
+				ini.WriteValue("ExportDB", "ConnectionString", ExportDBConnectionString ?? "");
 			}
 			// These calls use ToString on each value, so every one must be non-null before saving;
 			// Load normally fills them.
@@ -299,11 +298,11 @@ namespace BlueCieloECM.TagLinkSynchronizer
 			ini.WriteValue("VaultInfo", "TagDocType", TagDocType.ToString());
 			if (SecurityHelper.HoldsPassword(ImportDBConnectionString))
 			{
-				ini.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
+				ini.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString ?? "");
 			}
 			else
 			{
-				ini.WriteValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
+				ini.WriteValue("ImportDB", "ConnectionString", ImportDBConnectionString ?? "");
 			}
 			ini.WriteValue("ImportDB", "DatabasePath", DatabasePath.ToString());
 			ini.WriteValue("ImportDB", "SelectionCommand", ImportDBSelectionCommand.ToString());

@@ -9,8 +9,8 @@ namespace BlueCieloECM.TagSynchronizer
 {
 	internal static class SecurityHelper
 	{
-		private static byte[] Key = Encoding.ASCII.GetBytes("KEY_PRIMER_PLACEHOLDER").ToList().GetRange(0, 128 / 8).ToArray();
-		private static byte[] InitializationVector = Encoding.ASCII.GetBytes("configuration strings").ToList().GetRange(0, 128 / 8).ToArray();
+		private static byte[] Key = Encoding.ASCII.GetBytes(KeyPrimer).ToList().GetRange(0, KeySize / 8).ToArray();
+		private static byte[] InitializationVector = Encoding.ASCII.GetBytes(InitializationVectorPrimer).ToList().GetRange(0, BlockSize / 8).ToArray();
 		private const string KeyPrimer = "KEY_PRIMER_PLACEHOLDER";
 		private const int KeySize = 128;
 		private const string InitializationVectorPrimer = "configuration strings";

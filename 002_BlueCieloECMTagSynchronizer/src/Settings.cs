@@ -262,11 +262,11 @@ namespace BlueCieloECM.TagSynchronizer
 			//When securing, save the original string, otherwise save the built connection string
 			if (SecurityHelper.HoldsPassword(ExportDBConnectionString))
 			{
-				config.WriteSecuredValue("ImportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
+				config.WriteSecuredValue("ImportDB", "ConnectionString", ExportDBConnectionString ?? "");
 			}
 			else
 			{
-				config.WriteValue("ImportDB", "ConnectionString", ExportDBConnectionString != null ? ExportDBConnectionString.ToString() : "");
+				config.WriteValue("ImportDB", "ConnectionString", ExportDBConnectionString ?? "");
 			}
 
 			//Export DB
@@ -287,11 +287,11 @@ namespace BlueCieloECM.TagSynchronizer
 			//When securing, save the original string, otherwise save the built connection string
 			if (SecurityHelper.HoldsPassword(ImportDBConnectionString))
 			{
-				config.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
+				config.WriteSecuredValue("ImportDB", "ConnectionString", ImportDBConnectionString ?? "");
 			}
 			else
 			{
-				config.WriteValue("ImportDB", "ConnectionString", ImportDBConnectionString != null ? ImportDBConnectionString.ToString() : "");
+				config.WriteValue("ImportDB", "ConnectionString", ImportDBConnectionString ?? "");
 			}
 			config.WriteValue("ImportDB", "SelectionCommand", ImportDBSelectionCommand);
 			config.WriteValue("ImportDB", "NameField", ImportDBNameField);
@@ -318,8 +318,8 @@ namespace BlueCieloECM.TagSynchronizer
 
 			//Actions
 			config.WriteValue("ImportDB", "ActionField", ActionField);
-			config.WriteValue("ImportDB", "ActionAdd", string.Join(",", ActionAdd.ToArray()));
-			config.WriteValue("ImportDB", "ActionRetire", string.Join(",", ActionRetire.ToArray()));
+			config.WriteValue("ImportDB", "ActionAdd", string.Join(",", ActionAdd));
+			config.WriteValue("ImportDB", "ActionRetire", string.Join(",", ActionRetire));
 			config.WriteValue("ImportDB", "ResultField", ResultField);
 			config.WriteValue("ImportDB", "ResultOK", ResultOk);
 			config.WriteValue("ImportDB", "ResultFail", ResultFail);

@@ -34,21 +34,18 @@ namespace BlueCieloECM.TagLinkSynchronizer.Editors
                 object dataLink = Activator.CreateInstance(dataLinkType);
                 if (connectionString == null || connectionString.Length == 0)
                 {
-                    object connectionObj = dataLinkType.InvokeMember("PromptNew", BindingFlags.InvokeMethod | BindingFlags.Instance, null, dataLink, null);
-                    connection = connectionObj;
+                    connection = dataLinkType.InvokeMember("PromptNew", BindingFlags.InvokeMethod | BindingFlags.Instance, null, dataLink, null);
                     result = TypeDescriptor.GetProperties(connection)["ConnectionString"].GetValue(connection) as string;
                 }
                 else
                 {
                     connection = Activator.CreateInstance(connectionType);
                     TypeDescriptor.GetProperties(connection)["ConnectionString"].SetValue(connection, connectionString);
-                    object result2 = connection;
                     // PromptEdit edits the passed connection in place and returns false when the
                     // user cancels, in which case the original string is returned.
-                    bool savedNewConnectionString = (bool)dataLinkType.InvokeMember("PromptEdit", BindingFlags.InvokeMethod | BindingFlags.Instance, null, dataLink, new object[] { result2 });
+                    bool savedNewConnectionString = (bool)dataLinkType.InvokeMember("PromptEdit", BindingFlags.InvokeMethod | BindingFlags.Instance, null, dataLink, new object[] { connection });
                     if (savedNewConnectionString)
                     {
-                        connection = result2;
                         result = TypeDescriptor.GetProperties(connection)["ConnectionString"].GetValue(connection) as string;
                     }
                     else

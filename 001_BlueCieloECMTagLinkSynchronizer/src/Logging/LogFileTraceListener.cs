@@ -133,7 +133,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 			// exactly, so Info lets Information through but not Error or Warning.
 			if (TraceLevelExclusive)
 			{
-				if (eventType == TraceEventType.Error && _traceLevel != TraceLevel.Error) doNotLog = true;	// LogFileTraceListener._traceLevel
+				if (eventType == TraceEventType.Error && _traceLevel != TraceLevel.Error) doNotLog = true;
 				if (eventType == TraceEventType.Information && _traceLevel != TraceLevel.Info) doNotLog = true;
 				if (eventType == TraceEventType.Warning && _traceLevel != TraceLevel.Warning) doNotLog = true;
 			}
@@ -141,7 +141,7 @@ namespace BlueCieloECM.TagLinkSynchronizer.Logging
 			{
 				// Each level includes the ones below it: Info (3) lets Error (1) and Warning (2)
 				// through, and Verbose (4) lets all three through.
-				if (eventType == TraceEventType.Error && _traceLevel < TraceLevel.Error) doNotLog = true;	// LogFileTraceListener._traceLevel
+				if (eventType == TraceEventType.Error && _traceLevel < TraceLevel.Error) doNotLog = true;
 				if (eventType == TraceEventType.Information && _traceLevel < TraceLevel.Info) doNotLog = true;
 				if (eventType == TraceEventType.Warning && _traceLevel < TraceLevel.Warning) doNotLog = true;
 			}
